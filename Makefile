@@ -1,7 +1,7 @@
 # make: the program and the stand-ins in bin/; make test: the tests under Xvfb;
 # make run [CARPETA=folder]: the program under Xvfb, with the stand-ins beside it.
 BIN = bin
-CFLAGS = -Wall -O2 -fPIC -fvisibility=hidden
+CFLAGS = -Wall -O2 -fPIC
 
 all: $(BIN)/IxvaRel.exe $(BIN)/libuser32.so $(BIN)/libkernel32.so $(BIN)/gmneo
 

@@ -4,4 +4,4 @@
  */
 #include <dlfcn.h>
 
-__attribute__((visibility("default"))) void *GetModuleHandle(const char *n) { return dlopen(0, RTLD_LAZY); }
+void *GetModuleHandle(const char *n) { return dlopen(0, RTLD_LAZY); }

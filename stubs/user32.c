@@ -13,9 +13,7 @@ typedef struct { POINT pt; unsigned data, flags, time; uintptr_t extra; } MSLL;
 typedef int (*EnumProc)(intptr_t h, intptr_t l);
 typedef intptr_t (*HookProc)(int code, intptr_t wp, intptr_t lp);
 
-#define WINAPI __attribute__((visibility("default")))
-
-WINAPI int EnumWindows(EnumProc cb, intptr_t l)
+int EnumWindows(EnumProc cb, intptr_t l)
 {
     intptr_t hs[MAXV]; int n = 0;
     Abrir();
@@ -26,29 +24,29 @@ WINAPI int EnumWindows(EnumProc cb, intptr_t l)
     return 1;
 }
 
-WINAPI unsigned GetWindowThreadProcessId(intptr_t h, unsigned *pid)
+unsigned GetWindowThreadProcessId(intptr_t h, unsigned *pid)
 {
     Abrir(); Ventana *v = Ven(h); *pid = v ? v->pid : 0; Soltar();
     return *pid;
 }
 
-WINAPI int IsWindowVisible(intptr_t h) { Abrir(); Ventana *v = Ven(h); int r = v && v->visible; Soltar(); return r; }
-WINAPI int IsIconic(intptr_t h) { Abrir(); Ventana *v = Ven(h); int r = v && v->min; Soltar(); return r; }
-WINAPI int IsZoomed(intptr_t h) { Abrir(); Ventana *v = Ven(h); int r = v && v->max; Soltar(); return r; }
+int IsWindowVisible(intptr_t h) { Abrir(); Ventana *v = Ven(h); int r = v && v->visible; Soltar(); return r; }
+int IsIconic(intptr_t h) { Abrir(); Ventana *v = Ven(h); int r = v && v->min; Soltar(); return r; }
+int IsZoomed(intptr_t h) { Abrir(); Ventana *v = Ven(h); int r = v && v->max; Soltar(); return r; }
 
-WINAPI intptr_t GetWindow(intptr_t h, unsigned cmd)
+intptr_t GetWindow(intptr_t h, unsigned cmd)
 {
     Abrir(); Ventana *v = Ven(h); intptr_t r = v && cmd == 4 /*GW_OWNER*/ ? v->duena : 0; Soltar();
     return r;
 }
 
-WINAPI int GetWindowLong(intptr_t h, int i)
+int GetWindowLong(intptr_t h, int i)
 {
     Abrir(); Ventana *v = Ven(h); int r = !v ? 0 : i == -16 ? (int)v->estilo : i == -20 ? (int)v->exEstilo : 0; Soltar();
     return r;
 }
 
-WINAPI int SetWindowLong(intptr_t h, int i, int nuevo)
+int SetWindowLong(intptr_t h, int i, int nuevo)
 {
     Abrir(); Ventana *v = Ven(h); unsigned *c = !v ? 0 : i == -16 ? &v->estilo : i == -20 ? &v->exEstilo : 0;
     int ant = c ? (int)*c : 0;
@@ -57,13 +55,13 @@ WINAPI int SetWindowLong(intptr_t h, int i, int nuevo)
     return ant;
 }
 
-WINAPI int GetWindowRect(intptr_t h, RECT *r)
+int GetWindowRect(intptr_t h, RECT *r)
 {
     Abrir(); int ok = Ven(h) != 0; if (ok) *r = EnPantalla(h); Soltar();
     return ok;
 }
 
-WINAPI int GetClientRect(intptr_t h, RECT *r)
+int GetClientRect(intptr_t h, RECT *r)
 {
     Abrir(); int ok = Ven(h) != 0;
     if (ok) { RECT c = Cliente(h); r->L = r->T = 0; r->R = c.R - c.L; r->B = c.B - c.T; }
@@ -71,7 +69,7 @@ WINAPI int GetClientRect(intptr_t h, RECT *r)
     return ok;
 }
 
-WINAPI int ClientToScreen(intptr_t h, POINT *p)
+int ClientToScreen(intptr_t h, POINT *p)
 {
     Abrir(); int ok = Ven(h) != 0;
     if (ok) { RECT c = Cliente(h); p->x += c.L; p->y += c.T; }
@@ -79,7 +77,7 @@ WINAPI int ClientToScreen(intptr_t h, POINT *p)
     return ok;
 }
 
-WINAPI int SetWindowPos(intptr_t h, intptr_t despues, int x, int y, int w, int alto, unsigned f)
+int SetWindowPos(intptr_t h, intptr_t despues, int x, int y, int w, int alto, unsigned f)
 {
     Abrir(); Ventana *v = Ven(h);
     if (v)
@@ -92,15 +90,15 @@ WINAPI int SetWindowPos(intptr_t h, intptr_t despues, int x, int y, int w, int a
     return v != 0;
 }
 
-WINAPI intptr_t MonitorFromWindow(intptr_t h, unsigned f) { return 1; }
+intptr_t MonitorFromWindow(intptr_t h, unsigned f) { return 1; }
 
-WINAPI int GetMonitorInfo(intptr_t m, MONITORINFO *mi)
+int GetMonitorInfo(intptr_t m, MONITORINFO *mi)
 {
     mi->mon = (RECT){ 0, 0, 1920, 1080 }; mi->work = (RECT){ 0, 0, 1920, 1040 }; mi->flags = 1;
     return m == 1;
 }
 
-WINAPI int SetProcessDPIAware(void) { return 1; }
+int SetProcessDPIAware(void) { return 1; }
 
 static int Dentro(RECT r, POINT p) { return p.x >= r.L && p.x < r.R && p.y >= r.T && p.y < r.B; }
 
@@ -116,10 +114,10 @@ static intptr_t Hondo(intptr_t h, POINT p)
     return h;
 }
 
-WINAPI intptr_t WindowFromPoint(POINT p) { Abrir(); intptr_t r = Hondo(0, p); Soltar(); return r; }
+intptr_t WindowFromPoint(POINT p) { Abrir(); intptr_t r = Hondo(0, p); Soltar(); return r; }
 
 // Only GA_ROOT is served: the top-level window above h.
-WINAPI intptr_t GetAncestor(intptr_t h, unsigned f)
+intptr_t GetAncestor(intptr_t h, unsigned f)
 {
     Abrir();
     if (f != 2) h = 0;
@@ -151,7 +149,7 @@ static void *Entregar(void *arg)
     return 0;
 }
 
-WINAPI intptr_t SetWindowsHookEx(int id, HookProc fn, intptr_t mod, unsigned hilo_)
+intptr_t SetWindowsHookEx(int id, HookProc fn, intptr_t mod, unsigned hilo_)
 {
     if (id != 14 /*WH_MOUSE_LL*/ || activo) return 0;
     gancho = fn; activo = 1;
@@ -159,11 +157,11 @@ WINAPI intptr_t SetWindowsHookEx(int id, HookProc fn, intptr_t mod, unsigned hil
     return 1;
 }
 
-WINAPI int UnhookWindowsHookEx(intptr_t h)
+int UnhookWindowsHookEx(intptr_t h)
 {
     if (h != 1 || !activo) return 0;
     activo = 0; pthread_join(hilo, 0);
     return 1;
 }
 
-WINAPI intptr_t CallNextHookEx(intptr_t h, int code, intptr_t wp, intptr_t lp) { return 0; }
+intptr_t CallNextHookEx(intptr_t h, int code, intptr_t wp, intptr_t lp) { return 0; }

@@ -33,7 +33,8 @@ sealed class Escena : IDisposable
         return p;
     }
 
-    public Process IxvaRel(string args = "") { return Lanzar("mono", Path.Combine(Bin, "IxvaRel.exe") + " " + args); }
+    public Process Ix;
+    public void IxvaRel(string args = "") { Ix = Lanzar("mono", Path.Combine(Bin, "IxvaRel.exe") + " " + args); }
 
     /// <summary>
     /// Starts a game, from a copy in Dir/carpeta when one is named, and reads its first line.

@@ -1,4 +1,3 @@
-using System.Diagnostics;
 using System.Threading;
 using Xunit;
 
@@ -7,10 +6,10 @@ public class Trabajos
     // A framed 1280x720 client, stripped and centred in the 1920x1040 work area.
     const string Centrado = "ventana 320 160 1600 880 estilo 80020000";
 
-    static Juego Limpio(Escena e, out Process ix)
+    static Juego Limpio(Escena e)
     {
         var j = e.Juego();
-        ix = e.IxvaRel();
+        e.IxvaRel();
         Assert.Equal(Centrado, j.Hasta(Centrado));
         return j;
     }
@@ -31,7 +30,7 @@ public class Trabajos
     [Fact]
     public void QuitaElMarcoYCentraCuandoElTamanoEsEstable()
     {
-        using (var e = new Escena()) { Process ix; Limpio(e, out ix); }
+        using (var e = new Escena()) Limpio(e);
     }
 
     [Fact]
@@ -39,7 +38,7 @@ public class Trabajos
     {
         using (var e = new Escena())
         {
-            Process ix; var j = Limpio(e, out ix);
+            var j = Limpio(e);
             j.Enviar("marco");
             // The new window rect is the old client rect: 8 px border, 23 px caption.
             const string area = "ventana 328 191 1592 872 estilo 80020000";
@@ -52,7 +51,7 @@ public class Trabajos
     {
         using (var e = new Escena())
         {
-            Process ix; var j = Limpio(e, out ix);
+            var j = Limpio(e);
             j.Enviar("baja 400 300", "mueve 430 320", "suelta 430 320");
             Assert.Equal("ventana 350 180 1630 900 estilo 80020000", j.Siguiente());
         }
@@ -63,10 +62,10 @@ public class Trabajos
     {
         using (var e = new Escena())
         {
-            Process ix; var j = Limpio(e, out ix);
+            var j = Limpio(e);
             j.Enviar("salir");
-            Assert.True(ix.WaitForExit(5000));
-            Assert.Equal(0, ix.ExitCode);
+            Assert.True(e.Ix.WaitForExit(5000));
+            Assert.Equal(0, e.Ix.ExitCode);
         }
     }
 
@@ -75,7 +74,7 @@ public class Trabajos
     {
         using (var e = new Escena())
         {
-            Process ix; var j = Limpio(e, out ix);
+            var j = Limpio(e);
             j.Enviar("baja 400 300", "mueve 404 296", "suelta 404 296"); // 4 px no es arrastre
             j.Enviar("baja 10 10", "mueve 60 60", "suelta 60 60");        // sobre el splash
             Assert.Null(j.Siguiente(1000));
