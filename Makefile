@@ -15,7 +15,7 @@ $(BIN)/libkernel32.so: stubs/kernel32.c
 	mkdir -p $(BIN) && gcc $(CFLAGS) -shared -o $@ stubs/kernel32.c -ldl
 
 $(BIN)/gmneo: stubs/gmneo.c stubs/escritorio.h
-	mkdir -p $(BIN) && gcc -Wall -O2 -o $@ stubs/gmneo.c
+	mkdir -p $(BIN) && gcc $(CFLAGS) -o $@ stubs/gmneo.c
 
 test: all
 	xvfb-run -a dotnet test tests

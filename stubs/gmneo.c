@@ -22,7 +22,7 @@ static int Nueva(int visible, int padre, unsigned estilo, RECT r)
     abort();
 }
 
-// Window rect for a client area of w x alto at x,y under the main window's style.
+// Sizes the main window, at its place, to a client area of w x alto under its style, and the child to match.
 static void Tam(int princ, int hijo, int w, int alto)
 {
     Ventana *v = &E->v[princ - 1]; unsigned e = v->estilo; int b = Borde(e);
