@@ -188,7 +188,7 @@ internal static class IxvaRel
     {
         if (!pendiente || H == IntPtr.Zero) return;
         pendiente = false;
-        SetWindowPos(H, IntPtr.Zero, destX, destY, 0, 0, 0x4000 | 0x200 | 0x10 | 0x04 | 0x01); // ASYNC|NOOWNERZORDER|NOACTIVATE|NOZORDER|NOSIZE
+        SetWindowPos(H, IntPtr.Zero, destX, destY, 0, 0, 0x4000 | 0x200 | SWP_NOACTIVATE | SWP_NOZORDER | 0x01); // ASYNC|NOOWNERZORDER|NOACTIVATE|NOZORDER|NOSIZE
     }
 
     static IntPtr Gancho(int code, IntPtr wp, IntPtr lp)
