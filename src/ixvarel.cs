@@ -149,24 +149,23 @@ internal static class IxvaRel
     {
         // Ending the loop lets Main remove the hook and release the mutex.
         if (Juego.HasExited) { Application.ExitThread(); return; }
-        IntPtr par = VentanaDe(Juego.Id);
-        H = par;
-        if (par == IntPtr.Zero) return;
+        H = VentanaDe(Juego.Id);
+        if (H == IntPtr.Zero) return;
         if (primera)
         {
-            RECT cr; GetClientRect(par, out cr); int w = cr.R - cr.L, ah = cr.B - cr.T;
+            RECT cr; GetClientRect(H, out cr); int w = cr.R - cr.L, ah = cr.B - cr.T;
             // At 100 ms per tick, 15 matching ticks is about 1.5 s of steady size; any change
             // restarts the count.
             if (w == wAnt && ah == aAnt && w >= 400) estable++; else estable = 0;
             wAnt = w; aAnt = ah;
-            int est = GetWindowLong(par, GWL_STYLE);
+            int est = GetWindowLong(H, GWL_STYLE);
             // A window that is already borderless at a usable width is left where it is.
             if (w >= 400 && (((uint)est) & (WS_CAPTION | WS_THICKFRAME)) == 0) { primera = false; return; }
             // If Limpiar declines because the window is minimised, maximised or too small, primera
             // stays true and it is tried again on a later tick.
-            if (estable >= 15 && Limpiar(par, true)) { primera = false; }
+            if (estable >= 15 && Limpiar(H, true)) { primera = false; }
         }
-        else { Limpiar(par, false); }
+        else { Limpiar(H, false); }
     }
 
     // Posición propia: corregir win-drag y arrastre en ventanas-hijo del juego.
